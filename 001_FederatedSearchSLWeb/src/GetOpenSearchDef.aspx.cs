@@ -68,11 +68,11 @@ namespace FederatedSearchSL.Web
             osdx.ShortName = Decode(Request["sn"]);
             osdx.Description = Decode(Request["d"]);
             if (!string.IsNullOrEmpty(Request["atom"]))
-                osdx.Templates.Add(new OsdxTemplate {Format=OsdxFormat.Atom, TemplateUrl=UrlDecode(Request["atom"])});
+                osdx.Templates.Add(new OsdxTemplate {Format=OsdxFormat.ATOM, TemplateUrl=UrlDecode(Request["atom"])});
             if (!string.IsNullOrEmpty(Request["html"]))
-                osdx.Templates.Add(new OsdxTemplate {Format=OsdxFormat.Html, TemplateUrl=UrlDecode(Request["html"])});
+                osdx.Templates.Add(new OsdxTemplate {Format=OsdxFormat.HTML, TemplateUrl=UrlDecode(Request["html"])});
             if (!string.IsNullOrEmpty(Request["rss"]))
-                osdx.Templates.Add(new OsdxTemplate { Format = OsdxFormat.Rss, TemplateUrl = UrlDecode(Request["rss"]) });
+                osdx.Templates.Add(new OsdxTemplate { Format = OsdxFormat.RSS, TemplateUrl = UrlDecode(Request["rss"]) });
             return osdx;
         }
     }
