@@ -27,10 +27,10 @@ namespace FederatedSearchSL.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "001_FederatedSearchSLWeb", "start.sh")))
+            string root = AppDomain.CurrentDomain.BaseDirectory, script;
+            while (!File.Exists(script = Path.Combine(root, "001_FederatedSearchSLWeb", "start.sh")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
-            var start = new ProcessStartInfo(Path.Combine(root, "001_FederatedSearchSLWeb", "start.sh")) { UseShellExecute = false };
+            var start = new ProcessStartInfo(script) { UseShellExecute = false };
             start.EnvironmentVariables["PORT"] = port.ToString();
             _server = Process.Start(start);
             Client.BaseAddress = new Uri("http://127.0.0.1:" + port + "/GetOpenSearchDef.aspx");
