@@ -142,13 +142,13 @@ For example:
 
                 var desc = new OpenSearchDescription();
                 // Only the host, without scheme, port or path, names the provider. The template
-                // below still embeds the whole URL, path included.
+                // below still embeds the whole URL, path included, escaped as one query value.
                 desc.ShortName = uri.Host;
                 desc.Description = string.Format("Federated search provider for {0} provided by Bing.com", uri.Host);
                 desc.Templates.Add(new OsdxTemplate
                 {
                     Format = OsdxFormat.RSS, 
-                    TemplateUrl = string.Format(bingUrl,url)
+                    TemplateUrl = string.Format(bingUrl, Uri.EscapeDataString(url))
                 });
 
                 return desc;

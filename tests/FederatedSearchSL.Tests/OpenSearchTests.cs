@@ -21,7 +21,7 @@ namespace FederatedSearchSL.Tests
             Assert.Contains("www.example.com", osdx.Description);
             OsdxTemplate template = Assert.Single(osdx.Templates);
             Assert.Equal(OsdxFormat.RSS, template.Format);
-            Assert.Equal("http://www.bing.com/search?q=site%3Ahttp://www.example.com/blog+{searchTerms}&format=rss", template.TemplateUrl);
+            Assert.Equal("http://www.bing.com/search?q=site%3Ahttp%3A%2F%2Fwww.example.com%2Fblog+{searchTerms}&format=rss", template.TemplateUrl);
 
             XElement root = XDocument.Parse(osdx.SerializeToXml().TrimStart('\uFEFF')).Root;
             Assert.Equal(Os + "OpenSearchDescription", root.Name);

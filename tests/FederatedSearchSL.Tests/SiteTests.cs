@@ -92,7 +92,7 @@ namespace FederatedSearchSL.Tests
             Assert.Equal("My Site", (string)osdx.Element(Os + "ShortName"));
             XElement url = Assert.Single(osdx.Elements(Os + "Url"));
             Assert.Equal("application/rss+xml", (string)url.Attribute("type"));
-            Assert.Equal("http://www.bing.com/search?q=site%3Ahttp://www.example.com/blog+{searchTerms}&format=rss", (string)url.Attribute("template"));
+            Assert.Equal("http://www.bing.com/search?q=site%3Ahttp%3A%2F%2Fwww.example.com%2Fblog+{searchTerms}&format=rss", (string)url.Attribute("template"));
         }
 
         [Fact]
