@@ -28,7 +28,7 @@ namespace FederatedSearchSL.Tests
             listener.Stop();
 
             string root = AppDomain.CurrentDomain.BaseDirectory, script;
-            while (!File.Exists(script = Path.Combine(root, "001_FederatedSearchSLWeb", "start.sh")))
+            while (!File.Exists(script = Path.Combine(root, "FederatedSearchSL.Web", "start.sh")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             var start = new ProcessStartInfo(script) { UseShellExecute = false };
             start.EnvironmentVariables["PORT"] = port.ToString();
