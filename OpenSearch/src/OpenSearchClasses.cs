@@ -232,10 +232,8 @@ For example:
                 var xs = new XmlSerializer(this.GetType());
                 xs.Serialize(xmlWriter, this);
 
-                // BaseStream is the MemoryStream created above, so the cast holds. ToArray copies
-                // every byte written, whatever the stream's position.
-                MemoryStream memoryStream = (MemoryStream)writer.BaseStream;
-                return UTF8ByteArrayToString(memoryStream.ToArray());
+                // ToArray copies every byte written, whatever the stream's position.
+                return UTF8ByteArrayToString(stream.ToArray());
             }
         }
 
@@ -243,11 +241,7 @@ For example:
         {
 
             // The whole byte buffer is decoded as UTF-8 into the returned string.
-            UTF8Encoding encoding = new UTF8Encoding();
-
-            String constructedString = encoding.GetString(characters);
-
-            return (constructedString);
+            return new UTF8Encoding().GetString(characters);
         }
 
     }
